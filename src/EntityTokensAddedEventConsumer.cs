@@ -1,0 +1,25 @@
+using MelveVo.Plugin.Misc.GuestOrderWithdrawal.Services;
+using Nop.Core.Domain.Messages;
+using Nop.Core.Domain.Stores;
+using Nop.Services.Events;
+using Nop.Services.Messages;
+using System.Threading.Tasks;
+
+namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal
+{
+    public class EntityTokensAddedEventConsumer :
+        IConsumer<EntityTokensAddedEvent<Store>>,
+        IConsumer<AdditionalTokensAddedEvent>
+    {
+        public Task HandleEventAsync(EntityTokensAddedEvent<Store> eventMessage)
+        {
+            eventMessage.Tokens.Add(new Token("Store.Url", string.Format("<a href=\"{0}\">{0}</a>", eventMessage.Entity.Url), true));
+            return Task.CompletedTask;
+        }
+        public Task HandleEventAsync(AdditionalTokensAddedEvent eventMessage)
+        {
+            eventMessage.AddTokens(["%Order.WithdrawInfo%"]);
+            return Task.CompletedTask;
+        }
+    }
+}

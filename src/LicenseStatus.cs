@@ -1,0 +1,47 @@
+namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal;
+
+/// <summary>
+/// Represents license status
+/// </summary>
+public enum LicenseStatus
+{
+    /// <summary>
+    /// Unregistered
+    /// </summary>
+    Unregistered = 0,
+
+    /// <summary>
+    /// Registered
+    /// </summary>
+    Registered = 1,
+
+    /// <summary>
+    /// Expired
+    /// </summary>
+    Expired = 3,
+
+    /// <summary>
+    /// BadProof
+    /// </summary>
+    BadProof = 4,
+
+    /// <summary>
+    /// BadSerialNumber
+    /// </summary>
+    BadSerialNumber = 5,
+
+    /// <summary>
+    /// Development
+    /// </summary>
+    Development = 6,
+
+    /// <summary>
+    /// Contact to support
+    /// </summary>
+    ContactToSupport = 7,
+
+    /// <summary>
+    /// Trial expired
+    /// </summary>
+    TrialExpired = 8
+}
