@@ -23,7 +23,7 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal
                                                                      IMiscPlugin,
                                                                      IWidgetPlugin
     {
-        public override string GetConfigurationPageUrl() => $"{webHelper.GetStoreLocation()}Admin/GuestOrderWithdrawal/Configure";
+        public override string GetConfigurationPageUrl() => $"{webHelper.GetStoreLocation()}Admin/GuestOrderWithdrawalSettings/Configure";
 
         public Task<IList<string>> GetWidgetZonesAsync()
         {

@@ -118,7 +118,7 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal.Controllers
         {
             if(!_pluginSettings.Enabled)
             {
-                return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameLookFororder);
+                return RedirectToRoute("Homepage");
             }
             var customer = await _workContext.GetCurrentCustomerAsync();
             var model = new OrderWithdrawalModel
@@ -146,7 +146,7 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal.Controllers
         {
             if (!_pluginSettings.Enabled)
             {
-                return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameLookFororder);
+                return RedirectToRoute("Homepage");
             }
             var customer = await _workContext.GetCurrentCustomerAsync();
             model.IsRegisted = await _customerService.IsRegisteredAsync(customer);

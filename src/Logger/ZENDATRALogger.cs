@@ -78,7 +78,8 @@ public class ZENDATRALogger
             try
             {
                 var fileInfo = new FileInfo(ResolveLogFilePath());
-                
+                fileInfo.Directory?.Create();
+
                 if (fileInfo.Exists && fileInfo.Length > MaxLogFileSizeBytes)
                     fileInfo.Delete();
 
