@@ -26,6 +26,8 @@ public class OrderExtensionsTests
             Assert.True(await order.IsCustomerOrderAsync(phone), phone);
         foreach (var phone in new[] { "05319876544", "876543", "+90 876543" })
             Assert.False(await order.IsCustomerOrderAsync(phone), phone);
+        store.Data.Addresses.Single(a => a.Id == order.ShippingAddressId).PhoneNumber = "(212) 555-0147";
+        Assert.True(await order.IsCustomerOrderAsync("+1 212 555 0147")); // single-digit calling code
     }
 
     [Fact]

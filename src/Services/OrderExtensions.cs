@@ -101,7 +101,7 @@ public static class OrderExtensions
         if (!hasSeparator)
             return false; //"here a plain number (long phone) is given" or it has a "0"-prefixed domestic format (local phone)
 
-        var prefixLength = candidate.StartsWith("90") || candidate.StartsWith("00")
+        var prefixLength = candidate.StartsWith("90") || candidate.StartsWith("00") || candidate.StartsWith('1') || candidate.StartsWith('7')
             ? 1
             : (candidate.Length >= 2 && CountryCallingCodes.Contains(candidate[..2]) ? 2 : 3);
 
