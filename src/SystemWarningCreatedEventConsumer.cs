@@ -8,7 +8,7 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal
     {
         #region Fields
 
-        private readonly GuestOrderWithdrawalSettings _GuestOrderWithdrawalSettings;
+        private readonly GuestOrderWithdrawalSettings _guestOrderWithdrawalSettings;
         private readonly TestDataPlugin _testDataPlugin;
 
         #endregion
@@ -17,7 +17,7 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal
         #region Ctor
         public SystemWarningCreatedEventConsumer(GuestOrderWithdrawalSettings guestOrderWithdrawalSettings, TestDataPlugin testDataPlugin)
         {
-            _GuestOrderWithdrawalSettings = guestOrderWithdrawalSettings;
+            _guestOrderWithdrawalSettings = guestOrderWithdrawalSettings;
             _testDataPlugin = testDataPlugin;
         }
         #endregion
@@ -25,7 +25,7 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal
         #region Methods
         public async Task HandleEventAsync(SystemWarningCreatedEvent eventMessage)
         {
-            if (!_GuestOrderWithdrawalSettings.Enabled)
+            if (!_guestOrderWithdrawalSettings.Enabled)
                 return;
 
 

@@ -25,8 +25,8 @@ public class GuestOrderWithdrawalViewComponent : NopViewComponent
     private readonly ILogger _logger;
     private readonly GuestOrderWithdrawalSettings _guestOrderWithdrawalSettings;
     private readonly TestDataPlugin _tdp;
-    private readonly ZENDATRALogger _fnslg;
-    private bool debug;
+    private readonly ZENDATRALogger _zendatraLogger;
+    private bool _showDebugInfo;
 
 
     public GuestOrderWithdrawalViewComponent(
@@ -45,15 +45,15 @@ public class GuestOrderWithdrawalViewComponent : NopViewComponent
         _logger = logger;
         _guestOrderWithdrawalSettings = guestOrderWithdrawalSettings;
         _tdp = vsn;
-        debug = _guestOrderWithdrawalSettings.showDebugInfo;
-        _fnslg = zendatraLogger;
+        _showDebugInfo = _guestOrderWithdrawalSettings.showDebugInfo;
+        _zendatraLogger = zendatraLogger;
     }
 
     private async Task debug_log(string message)
     {
-        if (debug)
+        if (_showDebugInfo)
         {
-            await _fnslg.LogMessageAsync(message);
+            await _zendatraLogger.LogMessageAsync(message);
         }
     }
 

@@ -65,7 +65,7 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal.Controllers
         private readonly LocalizationSettings _localizationSettings;
         private readonly GuestOrderWithdrawalSettings _pluginSettings;
         private readonly bool _showDebugInfo;
-        private readonly ZENDATRALogger _ZENDATRALogger;
+        private readonly ZENDATRALogger _zendatraLogger;
 
         public GuestOrderWithdrawalController(IReturnRequestModelFactory returnRequestModelFactory,
            ICustomerService customerService,
@@ -100,13 +100,13 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal.Controllers
             _localizationSettings = localizationSettings;
             _pluginSettings = pluginSettings;
             _showDebugInfo = _pluginSettings.showDebugInfo;
-            _ZENDATRALogger = zendatraLogger;
+            _zendatraLogger = zendatraLogger;
         }
 
         private async Task LogDebugInfo(string message)
         {
             if (_showDebugInfo)
-                await _ZENDATRALogger.LogMessageAsync(message);
+                await _zendatraLogger.LogMessageAsync(message);
         }
 
         private async Task<bool> IsWithdrawableAsync(Order order)
@@ -161,10 +161,10 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal.Controllers
                     }
                 }
             }
-            string EmailOrPhone = model.PhoneOrEmail ?? "";
-            EmailOrPhone = EmailOrPhone.Trim().ToLower();
-            if (model.IsRegisted) { EmailOrPhone = customer.Email; }
-            if (string.IsNullOrWhiteSpace(EmailOrPhone))
+            string emailOrPhone = model.PhoneOrEmail ?? "";
+            emailOrPhone = emailOrPhone.Trim().ToLower();
+            if (model.IsRegisted) { emailOrPhone = customer.Email; }
+            if (string.IsNullOrWhiteSpace(emailOrPhone))
             {
                 ModelState.AddModelError("", await _localizationService.GetResourceAsync("OrderWithdrawal.Error.EnterPhoneOrEmail"));
             }
@@ -174,7 +174,7 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal.Controllers
                     var order = await _orderService.GetOrderByCustomOrderNumberAsync((model.CustomOrderNumber ?? "").Trim());
                     if (order != null && !order.Deleted && await IsWithdrawableAsync(order))
                     {
-                        if (model.IsRegisted && order.CustomerId == customer.Id || await order.IsCustomerOrderAsync(EmailOrPhone))
+                        if (model.IsRegisted && order.CustomerId == customer.Id || await order.IsCustomerOrderAsync(emailOrPhone))
                         {
                             return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameOrderDetails, new { orderId = order.Id, orderGuid = order.OrderGuid.ToString() });
                         }
