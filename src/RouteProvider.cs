@@ -12,7 +12,7 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal
             var lang = GetLanguageRoutePattern();
             lang += "/";
 
-            endpointRouteBuilder.MapControllerRoute(GuestOrderWithdrawalDefaults.RouteNameLookFororder, lang + GuestOrderWithdrawalDefaults.LookForOrderPath, new { controller = "GuestOrderWithdrawal", action = "LookForOrder" });
+            endpointRouteBuilder.MapControllerRoute(GuestOrderWithdrawalDefaults.RouteNameLookForOrder, lang + GuestOrderWithdrawalDefaults.LookForOrderPath, new { controller = "GuestOrderWithdrawal", action = "LookForOrder" });
             endpointRouteBuilder.MapControllerRoute(GuestOrderWithdrawalDefaults.RouteNameOrderDetails, lang + GuestOrderWithdrawalDefaults.LookForOrderPath + "/details/{orderId}/{orderGuid}", new { controller = "GuestOrderWithdrawal", action = "ReturnRequest" });
         }
 

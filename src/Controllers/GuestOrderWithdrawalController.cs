@@ -123,9 +123,9 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal.Controllers
             var customer = await _workContext.GetCurrentCustomerAsync();
             var model = new OrderWithdrawalModel
             {
-                IsRegisted = await _customerService.IsRegisteredAsync(customer)
+                IsRegistered = await _customerService.IsRegisteredAsync(customer)
             };
-            if (model.IsRegisted)
+            if (model.IsRegistered)
             {
                 model.PhoneOrEmail = customer.Email;
                 model.DisplayCaptcha = false;
@@ -149,9 +149,9 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal.Controllers
                 return RedirectToRoute("Homepage");
             }
             var customer = await _workContext.GetCurrentCustomerAsync();
-            model.IsRegisted = await _customerService.IsRegisteredAsync(customer);
+            model.IsRegistered = await _customerService.IsRegisteredAsync(customer);
 
-            if (!model.IsRegisted)
+            if (!model.IsRegistered)
             {
                 if (_captchaSettings.Enabled && _pluginSettings.ShowCaptcha)
                 {
@@ -163,7 +163,7 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal.Controllers
             }
             string emailOrPhone = model.PhoneOrEmail ?? "";
             emailOrPhone = emailOrPhone.Trim().ToLower();
-            if (model.IsRegisted) { emailOrPhone = customer.Email; }
+            if (model.IsRegistered) { emailOrPhone = customer.Email; }
             if (string.IsNullOrWhiteSpace(emailOrPhone))
             {
                 ModelState.AddModelError("", await _localizationService.GetResourceAsync("OrderWithdrawal.Error.EnterPhoneOrEmail"));
@@ -174,7 +174,7 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal.Controllers
                     var order = await _orderService.GetOrderByCustomOrderNumberAsync((model.CustomOrderNumber ?? "").Trim());
                     if (order != null && !order.Deleted && await IsWithdrawableAsync(order))
                     {
-                        if (model.IsRegisted && order.CustomerId == customer.Id || await order.IsCustomerOrderAsync(emailOrPhone))
+                        if (model.IsRegistered && order.CustomerId == customer.Id || await order.IsCustomerOrderAsync(emailOrPhone))
                         {
                             return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameOrderDetails, new { orderId = order.Id, orderGuid = order.OrderGuid.ToString() });
                         }
@@ -183,7 +183,7 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal.Controllers
                     model.Result = await _localizationService.GetResourceAsync("OrderWithdrawal.Error.NotFound");
                 }
 
-            if (model.IsRegisted)
+            if (model.IsRegistered)
             {
                 model.DisplayCaptcha = false;
             }
@@ -202,18 +202,18 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal.Controllers
         {
             if (!_pluginSettings.Enabled)
             {
-                return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameLookFororder);
+                return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameLookForOrder);
             }
             if (!Guid.TryParse(orderGuid, out Guid orGuid))
-                return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameLookFororder);
+                return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameLookForOrder);
 
             var order = await _orderService.GetOrderByIdAsync(orderId);
 
             if (order == null || order.Deleted || order.OrderGuid != orGuid)
-                return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameLookFororder);
+                return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameLookForOrder);
 
             if (!await IsWithdrawableAsync(order))
-                return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameLookFororder);
+                return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameLookForOrder);
 
             var model = new SubmitReturnRequestModel();
             model = await _returnRequestModelFactory.PrepareSubmitReturnRequestModelAsync(model, order);
@@ -240,20 +240,20 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal.Controllers
         {
             if (!_pluginSettings.Enabled)
             {
-                return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameLookFororder);
+                return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameLookForOrder);
             }
             if (!Guid.TryParse(orderGuid, out Guid orGuid))
-                return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameLookFororder);
+                return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameLookForOrder);
 
             var order = await _orderService.GetOrderByIdAsync(orderId);
 
             var customer = await _workContext.GetCurrentCustomerAsync();
 
             if (order == null || order.Deleted || order.OrderGuid != orGuid)
-                return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameLookFororder);
+                return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameLookForOrder);
 
             if (!await IsWithdrawableAsync(order))
-                return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameLookFororder);
+                return RedirectToRoute(GuestOrderWithdrawalDefaults.RouteNameLookForOrder);
 
             var count = 0;
 

@@ -19,7 +19,7 @@ public record OrderWithdrawalModel : BaseNopModel
 
     public bool DisplayCaptcha { get; set; }
 
-    public bool IsRegisted { get; set; }
+    public bool IsRegistered { get; set; }
 
     public string? Result { get; set; }
     #endregion

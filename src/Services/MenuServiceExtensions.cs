@@ -62,8 +62,8 @@ public static class MenuServiceExtensions
 
             if (storeId > 0)
             {
-                var storeIds = (await storeMappingService.GetStoresIdsWithAccessAsync(menuItem)).Any(id => id == storeId);
-                if (storeIds)
+                var hasAccess = (await storeMappingService.GetStoresIdsWithAccessAsync(menuItem)).Any(id => id == storeId);
+                if (hasAccess)
                     return menuItem;
             }
         }
@@ -274,9 +274,9 @@ public static class MenuServiceExtensions
     }
 
     /// <summary>
-    /// Gets the menu item sUrl.
+    /// Gets the menu item URL.
     /// </summary>
-    /// <returns>The sUrl</returns>
+    /// <returns>The URL</returns>
     static string GetMenuItemUrl()
     {
         var httpContext = EngineContext.Current.Resolve<IHttpContextAccessor>().HttpContext;
