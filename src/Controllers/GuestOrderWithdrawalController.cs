@@ -191,10 +191,8 @@ namespace MelveVo.Plugin.Misc.GuestOrderWithdrawal.Controllers
             {
                 model.DisplayCaptcha = _captchaSettings.Enabled && _pluginSettings.ShowCaptcha;
             }
-            {
-                var viewPath = await ResolveViewPathHelper.GetViewPathAsync("Plugins/GuestWithdrawal/Views/OrderResult.cshtml");
-                return View(viewPath, model);
-            }
+            var viewPath = await ResolveViewPathHelper.GetViewPathAsync("Plugins/GuestWithdrawal/Views/OrderResult.cshtml");
+            return View(viewPath, model);
         }
 
         [HttpsRequirement(false)]
